@@ -109,6 +109,8 @@ namespace LoTRStuff
             Registration.Creature.RegisterAll(bundleName);
             // Registering Effects
             Registration.Effect.RegisterAll(bundleName);
+            // Register pieces
+            Registration.Piece.RegisterAll(bundleName);
             
             Assembly assembly = Assembly.GetExecutingAssembly();
             // Patches are applied only after every asset is registered.

@@ -7,7 +7,6 @@ using LoTRStuff.Utils;
 using System.Linq;
 using System.Collections.Generic;
 using System;
-using UnityEngine.SceneManagement;
 
 
 namespace LoTRStuff.Patches

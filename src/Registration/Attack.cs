@@ -13,20 +13,20 @@ namespace LoTRStuff.Registration
     {
         // ===== GOBLIN WEAPON ATTACK ITEMS =====
 
-        public static Item GoblinMeleeSwipeLeft { get; private set; }
-        public static Item GoblinMeleeSwipeRight { get; private set; }
-        public static Item GoblinMeleeSwipeDouble { get; private set; }
-        public static Item GoblinMeleeSwipeCombo { get; private set; }
-        public static Item GoblinMeleeJump { get; private set; }
+        public static ItemManager.Item GoblinMeleeSwipeLeft { get; private set; }
+        public static ItemManager.Item GoblinMeleeSwipeRight { get; private set; }
+        public static ItemManager.Item GoblinMeleeSwipeDouble { get; private set; }
+        public static ItemManager.Item GoblinMeleeSwipeCombo { get; private set; }
+        public static ItemManager.Item GoblinMeleeJump { get; private set; }
 
         // ===== GOLLUM WEAPON ATTACK ITEMS =====
 
-        public static Item GollumSwipeLeft { get; private set; }
-        public static Item GollumSwipeRight { get; private set; }
-        public static Item GollumSwipeDouble { get; private set; }
-        public static Item GollumSwipeCombo { get; private set; }
-        public static Item GollumJump { get; private set; }
-        public static Item GollumThrowPoop { get; private set; }
+        public static ItemManager.Item GollumSwipeLeft { get; private set; }
+        public static ItemManager.Item GollumSwipeRight { get; private set; }
+        public static ItemManager.Item GollumSwipeDouble { get; private set; }
+        public static ItemManager.Item GollumSwipeCombo { get; private set; }
+        public static ItemManager.Item GollumJump { get; private set; }
+        public static ItemManager.Item GollumThrowPoop { get; private set; }
 
         /// <summary>
         /// Registers all attack items and their YAML configs.
@@ -53,24 +53,24 @@ namespace LoTRStuff.Registration
         private static void RegisterGoblinMeleeAttacks(string bundleName)
         {
             // Goblin weapon attacks
-            GoblinMeleeSwipeLeft = new Item(bundleName, "lotrs_goblin_melee_swipe_left", "assets");
-            GoblinMeleeSwipeRight = new Item(bundleName, "lotrs_goblin_melee_swipe_right", "assets");
-            GoblinMeleeSwipeDouble = new Item(bundleName, "lotrs_goblin_melee_swipe_double", "assets");
-            GoblinMeleeSwipeCombo = new Item(bundleName, "lotrs_goblin_melee_swipe_combo", "assets");
-            GoblinMeleeJump = new Item(bundleName, "lotrs_goblin_melee_jump", "assets");
+            GoblinMeleeSwipeLeft = new ItemManager.Item(bundleName, "lotrs_goblin_melee_swipe_left", "assets");
+            GoblinMeleeSwipeRight = new ItemManager.Item(bundleName, "lotrs_goblin_melee_swipe_right", "assets");
+            GoblinMeleeSwipeDouble = new ItemManager.Item(bundleName, "lotrs_goblin_melee_swipe_double", "assets");
+            GoblinMeleeSwipeCombo = new ItemManager.Item(bundleName, "lotrs_goblin_melee_swipe_combo", "assets");
+            GoblinMeleeJump = new ItemManager.Item(bundleName, "lotrs_goblin_melee_jump", "assets");
         }
 
         private static void RegisterGollumAttacks(string bundleName)
         {
             // Gollum weapon attacks
-            GollumSwipeLeft = new Item(bundleName, "lotrs_gollum_swipe_left", "assets");
-            GollumSwipeRight = new Item(bundleName, "lotrs_gollum_swipe_right", "assets");
-            GollumSwipeDouble = new Item(bundleName, "lotrs_gollum_swipe_double", "assets");
-            GollumSwipeCombo = new Item(bundleName, "lotrs_gollum_swipe_combo", "assets");
-            GollumJump = new Item(bundleName, "lotrs_gollum_jump", "assets");
+            GollumSwipeLeft = new ItemManager.Item(bundleName, "lotrs_gollum_swipe_left", "assets");
+            GollumSwipeRight = new ItemManager.Item(bundleName, "lotrs_gollum_swipe_right", "assets");
+            GollumSwipeDouble = new ItemManager.Item(bundleName, "lotrs_gollum_swipe_double", "assets");
+            GollumSwipeCombo = new ItemManager.Item(bundleName, "lotrs_gollum_swipe_combo", "assets");
+            GollumJump = new ItemManager.Item(bundleName, "lotrs_gollum_jump", "assets");
             // The prefab name here has no "gollum" segment, so YAML keys for this attack do not
             // follow the group's naming pattern.
-            GollumThrowPoop = new Item(bundleName, "lotrs_throw_poop", "assets");
+            GollumThrowPoop = new ItemManager.Item(bundleName, "lotrs_throw_poop", "assets");
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace LoTRStuff.Registration
         /// <summary>
         /// Simple API for registering attacks with YAML system.
         /// </summary>
-        private static void RegisterAttacksWithYaml(params Item[] items)
+        private static void RegisterAttacksWithYaml(params ItemManager.Item[] items)
         {
             // A null array or a null item is skipped quietly, so a missing item never gets a YAML
             // entry.
@@ -119,7 +119,7 @@ namespace LoTRStuff.Registration
         /// <summary>
         /// Extract current attack stats from a prefab to use as YAML defaults.
         /// </summary>
-        private static AttackStats ExtractAttackStats(Item item)
+        private static AttackStats ExtractAttackStats(ItemManager.Item item)
         {
             // If the prefab has no ItemDrop or shared data, this returns an empty AttackStats.
             // Later merges then have nothing to fill from.
@@ -191,7 +191,7 @@ namespace LoTRStuff.Registration
         /// Refresh YAML configs from ItemDrop components for specific attacks.
         /// Only fills in values that are missing.
         /// </summary>
-        private static void RefreshAttackConfigs(params Item[] items)
+        private static void RefreshAttackConfigs(params ItemManager.Item[] items)
         {
             // There is no null check on the array here, so a null array would throw. Single null
             // items are skipped.

@@ -44,7 +44,7 @@ namespace LoTRStuff.Registration
             if (LoTRStuffPlugin.context == null) return null;
             // The plain string description is wrapped in a ConfigDescription so both SyncConfig
             // overloads go through the same context.config call with synced set to true.
-            return LoTRStuffPlugin.context.config<T>(section, key, defaultValue, new ConfigDescription(description), synced: true);
+            return LoTRStuffPlugin.context.config<T>(section, key, defaultValue, new ConfigDescription(description), synchronizedSetting: true);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace LoTRStuff.Registration
         public static ConfigEntry<T> SyncConfig<T>(string section, string key, T defaultValue, ConfigDescription description)
         {
             if (LoTRStuffPlugin.context == null) return null;
-            return LoTRStuffPlugin.context.config<T>(section, key, defaultValue, description, synced: true);
+            return LoTRStuffPlugin.context.config<T>(section, key, defaultValue, description, synchronizedSetting: true);
         }
 
         // ===== REGISTRATION METHOD =====

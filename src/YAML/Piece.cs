@@ -398,7 +398,7 @@ public static class Piece
                     }
                     else if (Enum.TryParse<PieceManager.BuildPieceCategory>(config.Category, out var category))
                     {
-                        piece.m_category = category;
+                        piece.m_category = (global::Piece.PieceCategory)category;
                     }
                 }
 

@@ -3,7 +3,7 @@ using HarmonyLib;
 using JetBrains.Annotations;
 using UnityEngine;
 
-namespace LoTRStuff.YAML;
+namespace LoTRStuff.YAML.Utils;
 
 /// <summary>
 /// Very low priority so this runs after other RequestRespawn postfixes.
