@@ -26,7 +26,6 @@ public static class TestGame
         StartLog = s_log.ToString();
         Host.ShowMainMenu();
         Host.LoadWorld();
-        Host.SpawnPlayer();
     }
 
     public static void EnsureStarted()
@@ -44,4 +43,57 @@ public static class TestGame
     }
 
     public static string YamlPath(string fileName) => Path.Combine(YamlFolder, fileName);
+
+    /// <summary>Writes a settings file as a player would; disposing puts the old text back.</summary>
+    public static IDisposable EditYaml(string fileName, string text)
+    {
+        string path = YamlPath(fileName);
+        string old = File.ReadAllText(path);
+        File.WriteAllText(path, text);
+        return new Restore(() => File.WriteAllText(path, old));
+    }
+
+    /// <summary>The value written for a key of an entry in a settings file, without its comment.</summary>
+    public static string YamlValue(string fileName, string entry, string key)
+    {
+        string[] lines = File.ReadAllLines(YamlPath(fileName));
+        int start = Array.IndexOf(lines, entry + ":");
+        for (int i = start + 1; start >= 0 && i < lines.Length && (lines[i].Length == 0 || lines[i][0] == ' '); i++)
+            if (lines[i].TrimStart().StartsWith(key + ":"))
+                return lines[i].Split('#')[0].Substring(lines[i].IndexOf(':') + 1).Trim();
+        return null;
+    }
+
+    /// <summary>Wakes a new ObjectDB holding the current items, as the game does when a scene loads.</summary>
+    public static ObjectDB AwakeObjectDB()
+    {
+        UnityEngine.GameObject go = new("ObjectDB");
+        go.SetActive(false);
+        ObjectDB objectDB = go.AddComponent<ObjectDB>();
+        objectDB.m_items.AddRange(ObjectDB.instance.m_items);
+        objectDB.m_StatusEffects.AddRange(ObjectDB.instance.m_StatusEffects);
+        go.SetActive(true);
+        return objectDB;
+    }
+
+    /// <summary>Runs frames of 0.1 s, waiting a little between them, until the condition holds.</summary>
+    public static bool RunFramesUntil(Func<bool> condition, int maxFrames = 100)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            Host.RunFrames(1);
+            if (condition()) return true;
+            System.Threading.Thread.Sleep(50);
+        }
+        return false;
+    }
+
+    private sealed class Restore : IDisposable
+    {
+        private readonly Action m_action;
+
+        public Restore(Action action) => m_action = action;
+
+        public void Dispose() => m_action();
+    }
 }

@@ -219,7 +219,7 @@ namespace LoTRStuff.Registration
             }
 
             // Save updated configs
-            YAML.Attack.FinalizeAndSave();
+            YAML.Attack.SaveConfig();
         }
 
         /// <summary>

@@ -868,7 +868,7 @@ public static class Creature
         }
 
         // Saves once after all creatures, not once per creature.
-        YAML.Creature.FinalizeAndSave();
+        YAML.Creature.SaveConfig();
     }
 
     /// <summary>

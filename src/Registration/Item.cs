@@ -391,7 +391,7 @@ public static class Item
             }
         }
         // Saves even when every item was skipped or only merged.
-        yamlInstance.FinalizeAndSave();
+        yamlInstance.SaveConfig();
     }
 
     /// <summary>

@@ -217,7 +217,7 @@ public static class Piece
             }
         }
         
-        YAML.Piece.FinalizeAndSave();
+        YAML.Piece.SaveConfig();
     }
 
     /// <summary>

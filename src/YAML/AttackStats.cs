@@ -1,3 +1,5 @@
+using YamlDotNet.Serialization;
+
 namespace LoTRStuff.YAML;
 
 /// <summary>
@@ -20,9 +22,13 @@ public class AttackStats
     public float? AttackAngle { get; set; }
     public float? AttackHeight { get; set; }
     public float? AttackRayWidth { get; set; }
+    [YamlMember(Alias = "ai_attack_range")]
     public float? AIAttackRange { get; set; }
+    [YamlMember(Alias = "ai_attack_range_min")]
     public float? AIAttackRangeMin { get; set; }
+    [YamlMember(Alias = "ai_attack_interval")]
     public float? AIAttackInterval { get; set; }
+    [YamlMember(Alias = "ai_attack_max_angle")]
     public float? AIAttackMaxAngle { get; set; }
     public float? SpeedFactor { get; set; }
 }

@@ -227,7 +227,7 @@ namespace LoTRStuff.YAML
             }
         }
 
-        private static void SaveConfig()
+        public static void SaveConfig()
         {
             try
             {

@@ -803,7 +803,7 @@ namespace LoTRStuff.YAML
         /// <summary>
         /// A failed write is logged and swallowed. The in-memory settings stay as they are.
         /// </summary>
-        private void SaveConfig()
+        public void SaveConfig()
         {
             try
             {

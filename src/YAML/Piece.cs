@@ -511,7 +511,7 @@ public static class Piece
     /// The file gets the commented layout, while the synced value gets plain serialized YAML of the
     /// same entries.
     /// </summary>
-    private static void SaveConfig()
+    public static void SaveConfig()
     {
         try
         {

@@ -207,11 +207,12 @@ namespace ItemManager
             recipe.m_minStationLevel = station.level;
             recipe.m_requireOnlyOneIngredient = itemRecipe.RequireOnlyOneIngredient;
             recipe.m_qualityResultAmountMultiplier = itemRecipe.QualityResultAmountMultiplier;
-            recipe.m_resources = itemRecipe.RequiredItems.Requirements.Select(r => new Piece.Requirement
+            List<Requirement> craft = itemRecipe.RequiredItems.Requirements, upgrade = itemRecipe.RequiredUpgradeItems.Requirements;
+            recipe.m_resources = craft.Concat(upgrade).Select(r => r.itemName).Distinct().Select(name => new Piece.Requirement
             {
-                m_resItem = objectDB.GetItemPrefab(r.itemName)?.GetComponent<ItemDrop>(),
-                m_amount = r.amount,
-                m_amountPerLevel = itemRecipe.RequiredUpgradeItems.Requirements.FirstOrDefault(u => u.itemName == r.itemName)?.amount ?? 0,
+                m_resItem = objectDB.GetItemPrefab(name)?.GetComponent<ItemDrop>(),
+                m_amount = craft.FirstOrDefault(r => r.itemName == name)?.amount ?? 0,
+                m_amountPerLevel = upgrade.FirstOrDefault(r => r.itemName == name)?.amount ?? 0,
                 m_recover = true
             }).ToArray();
         }
