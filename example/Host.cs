@@ -23,7 +23,10 @@ public static class Host
         Cultivator ZNetView ItemDrop
         piece_workbench ZNetView Piece CraftingStation WearNTear
         forge ZNetView Piece CraftingStation WearNTear
+        forge_cooler ZNetView Piece StationExtension WearNTear
         HammerPieceTable PieceTable
+        HoePieceTable PieceTable
+        CultivatorPieceTable PieceTable
         """;
 
     public static LoTRStuffPlugin Plugin { get; private set; }
@@ -53,14 +56,18 @@ public static class Host
         AssetBundle vanilla = AssetBundle.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes(VanillaBundle)));
         foreach (string name in new[] { "Wood", "Tar", "Hammer", "Hoe", "Cultivator" })
             vanilla.LoadAsset<GameObject>(name).GetComponent<ItemDrop>().m_itemData.m_shared.m_name = "$item_" + name.ToLower();
+        foreach (string tool in new[] { "Hammer", "Hoe", "Cultivator" })
+            vanilla.LoadAsset<GameObject>(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces =
+                vanilla.LoadAsset<GameObject>(tool + "PieceTable").GetComponent<PieceTable>();
         PieceTable hammerPieces = vanilla.LoadAsset<GameObject>("HammerPieceTable").GetComponent<PieceTable>();
-        vanilla.LoadAsset<GameObject>("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = hammerPieces;
-        foreach (string name in new[] { "piece_workbench", "forge" })
+        foreach (string name in new[] { "piece_workbench", "forge", "forge_cooler" })
         {
-            GameObject station = vanilla.LoadAsset<GameObject>(name);
-            station.GetComponent<Piece>().m_name = station.GetComponent<CraftingStation>().m_name = "$piece_" + name;
-            hammerPieces.m_pieces.Add(station);
+            GameObject piece = vanilla.LoadAsset<GameObject>(name);
+            piece.GetComponent<Piece>().m_name = "$piece_" + name;
+            hammerPieces.m_pieces.Add(piece);
         }
+        vanilla.LoadAsset<GameObject>("forge_cooler").GetComponent<StationExtension>().m_craftingStation =
+            vanilla.LoadAsset<GameObject>("forge").GetComponent<CraftingStation>();
 
         GameObject main = new("_GameMain");
         main.SetActive(false);

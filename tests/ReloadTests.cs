@@ -10,9 +10,11 @@ public class ReloadTests
         TestGame.EnsureStarted();
         using (TestGame.EditYaml("Items.yml", "lotrs_orc_head:\n  value: 33\n"))
         using (TestGame.EditYaml("Attacks.yml", "lotrs_gollum_jump:\n  knockback: 77\n"))
+        using (TestGame.EditYaml("Creatures.yml", "lotrs_dwarf:\n  run_speed: 44\n"))
         {
             LoTRStuffPlugin.ItemYaml.ReloadAndApply();
             LoTRStuff.YAML.Attack.ReloadAndApply();
+            LoTRStuff.YAML.Creature.ReloadAndApply();
 
             TestGame.AwakeObjectDB();
 
@@ -22,8 +24,12 @@ public class ReloadTests
             Assert.Equal("77", TestGame.YamlValue("Attacks.yml", "lotrs_gollum_jump", "knockback"));
             Assert.Equal("1", TestGame.YamlValue("Attacks.yml", "lotrs_gollum_jump", "damage_multiplier"));
             Assert.Equal("0", TestGame.YamlValue("Attacks.yml", "lotrs_throw_poop", "knockback"));
+            Assert.Equal("44.0", TestGame.YamlValue("Creatures.yml", "lotrs_dwarf", "run_speed"));
+            Assert.Equal("false", TestGame.YamlValue("Creatures.yml", "lotrs_dwarf", "can_spawn"));
+            Assert.NotNull(TestGame.YamlValue("Creatures.yml", "lotrs_elf", "health"));
         }
         LoTRStuff.YAML.Attack.ReloadAndApply();
+        LoTRStuff.YAML.Creature.ReloadAndApply();
     }
 }
 
@@ -78,8 +84,11 @@ public class WatcherTests
     public void SavingYamlOrCfg_ReloadsIt_EventsWithinOneSecondDropped()
     {
         TestGame.EnsureStarted();
-        System.Threading.Thread.Sleep(300);
-        Host.RunFrames(1);
+        for (int i = 0; i < 2; i++)
+        {
+            System.Threading.Thread.Sleep(600);
+            Host.RunFrames(1);
+        }
         System.Threading.Thread.Sleep(1100);
         ItemDrop.ItemData.SharedData uruk = ObjectDB.instance.GetItemPrefab("lotrs_uruk_head").GetComponent<ItemDrop>().m_itemData.m_shared;
 

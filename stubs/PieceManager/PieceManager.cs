@@ -58,7 +58,11 @@ namespace PieceManager
         /// <summary>A custom category gets its own value after the game's categories.</summary>
         public static Piece.PieceCategory GetCategory(string name)
         {
-            if (!customCategories.Contains(name)) customCategories.Add(name);
+            if (!customCategories.Contains(name))
+            {
+                customCategories.Add(name);
+                CategoryRefreshNeeded = true;
+            }
             return Piece.PieceCategory.Max + customCategories.IndexOf(name);
         }
 
