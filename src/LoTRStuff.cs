@@ -409,6 +409,19 @@ namespace LoTRStuff
         }
     }
 
+    [HarmonyPatch(typeof(ZNet), nameof(ZNet.OnNewConnection))]
+    public static class RegisterAndCheckVersion
+    {
+        private static void Prefix(ZNetPeer peer)
+        {
+            // Both sides register the handler and send their own version on each new connection.
+            peer.m_rpc.Register("LoTRStuff_VersionCheck", RpcHandlers.RPC_LoTRStuff_Version);
+            ZPackage zpackage = new();
+            zpackage.Write(LoTRStuffPlugin.ModVersion);
+            peer.m_rpc.Invoke("LoTRStuff_VersionCheck", zpackage);
+        }
+    }
+
     [HarmonyPatch(typeof(ZNet), nameof(ZNet.Disconnect))]
     public static class RemoveDisconnectedPeerFromVerified
     {

@@ -145,6 +145,24 @@ public static class Attack
 
         LoadConfig();
 
+        ApplyAllStats();
+
+        OnConfigReloaded?.Invoke();
+
+        // The success message is logged only after the player has spawned, which keeps it out of
+        // startup logs.
+        if (Reload.PlayerHasSpawned)
+        {
+            LoTRStuffPlugin.LoTRStuffLogger.LogInfo($"[Attacks.yml] ✔ Config reloaded successfully");
+        }
+    }
+
+    /// <summary>
+    /// Applies every entry to the attack item of that name in ObjectDB; entries without one are
+    /// skipped.
+    /// </summary>
+    private static void ApplyAllStats()
+    {
         if (ObjectDB.instance != null)
         {
             foreach (var kvp in _attackConfigs)
@@ -158,15 +176,6 @@ public static class Attack
                     ApplyStats(loTRItem);
                 }
             }
-        }
-
-        OnConfigReloaded?.Invoke();
-
-        // The success message is logged only after the player has spawned, which keeps it out of
-        // startup logs.
-        if (Reload.PlayerHasSpawned)
-        {
-            LoTRStuffPlugin.LoTRStuffLogger.LogInfo($"[Attacks.yml] ✔ Config reloaded successfully");
         }
     }
 
@@ -459,7 +468,7 @@ public static class Attack
 
     /// <summary>
     /// Runs on clients when the server's string arrives. The local file is overwritten with the
-    /// server's settings.
+    /// server's settings, which are then applied to the attack items.
     /// </summary>
     private static void OnYamlDataChanged()
     {
@@ -472,6 +481,7 @@ public static class Attack
             _attackConfigs = _deserializer.Deserialize<Dictionary<string, AttackStats>>(_syncedYamlData.Value) ?? new();
             string yamlText = GenerateFormattedYaml();
             File.WriteAllText(ConfigFilePath, yamlText);
+            ApplyAllStats();
             OnConfigReloaded?.Invoke();
         }
         catch (Exception ex)
