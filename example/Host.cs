@@ -69,6 +69,13 @@ public static class Host
         vanilla.LoadAsset<GameObject>("forge_cooler").GetComponent<StationExtension>().m_craftingStation =
             vanilla.LoadAsset<GameObject>("forge").GetComponent<CraftingStation>();
 
+        // The game's own shaders and materials, loaded with its resources.
+        Shader creatureShader = new() { name = "Custom/Creature" };
+        Shader pieceShader = new() { name = "Custom/Piece" };
+        new Shader { name = "Standard" };
+        new Material(creatureShader) { name = "creature_skin" };
+        new Material(pieceShader) { name = "wood_planks" };
+
         GameObject main = new("_GameMain");
         main.SetActive(false);
         ZNetScene scene = main.AddComponent<ZNetScene>();
