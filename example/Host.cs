@@ -114,6 +114,6 @@ public static class Host
         return string.Join(Environment.NewLine, Console.instance.m_chatBuffer.GetRange(before, Console.instance.m_chatBuffer.Count - before));
     }
 
-    /// <summary>Quitting the game destroys the loader's GameObject and the plugin on it.</summary>
-    public static void Quit() => Object.Destroy(Plugin.gameObject);
+    /// <summary>Quitting the game destroys the plugin.</summary>
+    public static void Quit() => Object.Destroy(Plugin);
 }
