@@ -39,9 +39,9 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType) => ValueType = valueType;
-
-        public Type ValueType { get; }
+        protected AcceptableValueBase(Type valueType)
+        {
+        }
 
         public abstract object Clamp(object value);
 
@@ -92,8 +92,6 @@ namespace BepInEx.Configuration
         internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(configFile, definition, typeof(T), defaultValue, description) => m_value = defaultValue;
 
-        public event EventHandler SettingChanged;
-
         public T Value
         {
             get => m_value;
@@ -101,7 +99,6 @@ namespace BepInEx.Configuration
             {
                 if (Equals(m_value, value)) return;
                 m_value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
             }
         }

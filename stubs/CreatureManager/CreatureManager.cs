@@ -32,8 +32,8 @@ namespace CreatureManager
 
     public class Drop
     {
-        public Range Amount = new(1, 1);
-        public float DropChance = 100f;
+        public Range Amount;
+        public float DropChance;
     }
 
     public class DropList
@@ -49,25 +49,25 @@ namespace CreatureManager
 
         public readonly GameObject Prefab;
         public readonly DropList Drops = new();
-        public bool ConfigurationEnabled = true;
-        public bool CanSpawn = true;
+        public bool ConfigurationEnabled;
+        public bool CanSpawn;
         public bool CanBeTamed;
         public string FoodItems;
         public Character.Faction Faction;
-        public Heightmap.Biome Biome = Heightmap.Biome.Meadows;
-        public SpawnTime SpecificSpawnTime = SpawnTime.Always;
-        public SpawnArea SpecificSpawnArea = SpawnArea.Everywhere;
-        public Forest ForestSpawn = Forest.Both;
-        public GlobalKey RequiredGlobalKey = GlobalKey.None;
-        public Weather RequiredWeather = Weather.None;
-        public Range RequiredAltitude = new(5, 1000);
-        public Range RequiredOceanDepth = new(0, 0);
-        public Range GroupSize = new(1, 1);
-        public int CheckSpawnInterval = 600;
-        public float SpawnChance = 100;
-        public float SpawnAltitude = 0.5f;
-        public int Maximum = 1;
-        public bool CanHaveStars = true;
+        public Heightmap.Biome Biome;
+        public SpawnTime SpecificSpawnTime;
+        public SpawnArea SpecificSpawnArea;
+        public Forest ForestSpawn;
+        public GlobalKey RequiredGlobalKey;
+        public Weather RequiredWeather;
+        public Range RequiredAltitude;
+        public Range RequiredOceanDepth;
+        public Range GroupSize;
+        public int CheckSpawnInterval;
+        public float SpawnChance;
+        public float SpawnAltitude;
+        public int Maximum;
+        public bool CanHaveStars;
         public bool AttackImmediately;
 
         public Creature(string assetBundleFileName, string prefabName, string folderName = "assets")

@@ -63,12 +63,6 @@ namespace UnityEngine
             s_alive.Remove(obj);
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
-
-        public static void DontDestroyOnLoad(Object obj)
-        {
-        }
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             s_alive.OfType<T>().Where(o => o is Component c && !c.gameObject.m_isAsset && c.gameObject.activeInHierarchy).ToArray();
 
@@ -148,7 +142,7 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(DeepCopy(item));
                 return copy;
             }
-            if (!type.IsValueType && !type.IsSerializable) return value;
+            if (!type.IsValueType && !type.IsDefined(typeof(SerializableAttribute), false)) return value;
             object result = type.IsValueType ? value : Activator.CreateInstance(type, true);
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 field.SetValue(result, DeepCopy(field.GetValue(value)));
@@ -256,17 +250,7 @@ namespace UnityEngine
         internal readonly List<Transform> m_children = new();
         private Transform m_parent;
 
-        public Vector3 position { get; set; }
-
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value);
-        }
-
-        public int childCount => m_children.Count;
-
-        public Transform GetChild(int index) => m_children[index];
+        public Transform parent => m_parent;
 
         public void SetParent(Transform newParent)
         {
@@ -278,7 +262,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour
@@ -310,8 +293,6 @@ namespace UnityEngine
             if (coroutine.Step()) EngineLoop.s_coroutines.Add(coroutine);
             return coroutine;
         }
-
-        public void StopAllCoroutines() => EngineLoop.s_coroutines.RemoveAll(c => c.m_owner == this);
     }
 
     public class ScriptableObject : Object

@@ -19,7 +19,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             foreach (MonoBehaviour behaviour in Object.s_alive.OfType<MonoBehaviour>().ToList())
-                if (behaviour.m_awoken && behaviour.enabled && behaviour.m_gameObject.activeInHierarchy)
+                if (behaviour.m_awoken && behaviour.m_gameObject.activeInHierarchy)
                     MonoBehaviour.CallMessage(behaviour, "Update");
             foreach (Coroutine coroutine in s_coroutines.ToList())
                 if (!coroutine.Step()) s_coroutines.Remove(coroutine);
@@ -35,9 +35,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random s_random = new();
-
-        public static void InitState(int seed) => s_random = new System.Random(seed);
+        private static readonly System.Random s_random = new();
 
         public static float Range(float minInclusive, float maxInclusive) =>
             minInclusive + (float)s_random.NextDouble() * (maxInclusive - minInclusive);

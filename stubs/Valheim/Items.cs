@@ -49,8 +49,6 @@ public class ItemDrop : MonoBehaviour
     [Serializable]
     public class ItemData
     {
-        public int m_stack = 1;
-        public int m_quality = 1;
         public SharedData m_shared = new();
 
         public enum ItemType

@@ -117,13 +117,8 @@ public class ZRpc
 public class ZNetPeer
 {
     public ZRpc m_rpc;
-    public ISocket m_socket;
 
-    public ZNetPeer(ISocket socket, bool server)
-    {
-        m_socket = socket;
-        m_rpc = new ZRpc(socket);
-    }
+    public ZNetPeer(ISocket socket, bool server) => m_rpc = new ZRpc(socket);
 }
 
 public class ZNet : MonoBehaviour
@@ -139,8 +134,6 @@ public class ZNet : MonoBehaviour
     private void Awake() => instance = this;
 
     public bool IsServer() => m_isServer;
-
-    public static ConnectionStatus GetConnectionStatus() => m_connectionStatus;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnNewConnection(ZNetPeer peer)

@@ -168,7 +168,7 @@ public class StationExtension : MonoBehaviour
 
 public class Piece : MonoBehaviour
 {
-    public enum PieceCategory { Misc, Crafting, BuildingWorkbench, BuildingStonecutter, Furniture, Feasts, Food, Meads, Max, All = 100 }
+    public enum PieceCategory { Misc, Crafting, BuildingWorkbench, BuildingStonecutter, Furniture, Feasts, Food, Meads, Max }
 
     public string m_name = "";
     public string m_description = "";

@@ -30,14 +30,10 @@ public class Terminal : MonoBehaviour
 
     public class ConsoleCommand
     {
-        public readonly string Command;
-        public readonly string Description;
         private readonly ConsoleEventFailable m_action;
 
         public ConsoleCommand(string command, string description, ConsoleEventFailable action)
         {
-            Command = command;
-            Description = description;
             m_action = action;
             commands[command.ToLower()] = this;
         }
@@ -50,13 +46,7 @@ public class Terminal : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void InitTerminal()
     {
-        if (m_terminalInitialized) return;
         m_terminalInitialized = true;
-        new ConsoleCommand("help", "Shows the commands", args =>
-        {
-            foreach (ConsoleCommand command in commands.Values) args.Context.AddString($"{command.Command} - {command.Description}");
-            return true;
-        });
     }
 
     public void AddString(string text) => m_chatBuffer.Add(text);
@@ -97,44 +87,31 @@ public class Chat : Terminal
     public bool HasFocus() => m_focused;
 }
 
-public class InventoryGui : MonoBehaviour
+/// <summary>A window that the player opens and closes.</summary>
+public class Window<T> : MonoBehaviour where T : Window<T>
 {
-    public static InventoryGui instance;
+    public static T instance;
     public bool m_visible;
 
-    private void Awake() => instance = this;
+    private void Awake() => instance = (T)this;
 
     public static bool IsVisible() => instance != null && instance.m_visible;
 }
 
-public class Menu : MonoBehaviour
+public class InventoryGui : Window<InventoryGui>
 {
-    public static Menu instance;
-    public bool m_visible;
-
-    private void Awake() => instance = this;
-
-    public static bool IsVisible() => instance != null && instance.m_visible;
 }
 
-public class TextInput : MonoBehaviour
+public class Menu : Window<Menu>
 {
-    public static TextInput instance;
-    public bool m_visible;
-
-    private void Awake() => instance = this;
-
-    public static bool IsVisible() => instance != null && instance.m_visible;
 }
 
-public class StoreGui : MonoBehaviour
+public class TextInput : Window<TextInput>
 {
-    public static StoreGui instance;
-    public bool m_visible;
+}
 
-    private void Awake() => instance = this;
-
-    public static bool IsVisible() => instance != null && instance.m_visible;
+public class StoreGui : Window<StoreGui>
+{
 }
 
 public class Minimap : MonoBehaviour
@@ -156,7 +133,7 @@ public class FejdStartup : MonoBehaviour
     public void ShowConnectError()
     {
         m_connectionFailedPanel.SetActive(true);
-        m_connectionFailedError.text = ZNet.GetConnectionStatus() switch
+        m_connectionFailedError.text = ZNet.m_connectionStatus switch
         {
             ZNet.ConnectionStatus.ErrorVersion => "Incompatible version",
             ZNet.ConnectionStatus.ErrorDisconnected => "Disconnected",
