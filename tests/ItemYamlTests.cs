@@ -25,6 +25,7 @@ public class ItemYamlTests
               damage_slash: 15
               damage_slash_per_level: 2
               attack_stamina: 9
+              aoe_radius: 6
               fire_resistance: Resistant
               crafting_station: Workbench
               station_level: 2
@@ -59,6 +60,7 @@ public class ItemYamlTests
             Assert.Contains(shared.m_damageModifiers, m => m.m_type == HitData.DamageType.Fire && m.m_modifier == HitData.DamageModifier.Resistant);
         }
         Assert.NotSame(Shared(head), Shared(placed));
+        Assert.Equal(6f, LoTRStuffPlugin.ItemYaml.GetConfig("lotrs_goblin_head").AOERadius);
         Assert.Equal(0.5f, Shared(ObjectDB.instance.GetItemPrefab("Wood")).m_weight);
 
         Recipe recipe = ObjectDB.instance.m_recipes.Single(r => r.m_item == head.GetComponent<ItemDrop>());

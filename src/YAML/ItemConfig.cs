@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using YamlDotNet.Serialization;
 
 namespace LoTRStuff.YAML;
 
@@ -74,18 +75,27 @@ public class ItemConfig
     public float? Knockback { get; set; }
     public float? BackstabBonus { get; set; }
     public float? AttackStamina { get; set; }
+    [YamlMember(Alias = "projectile_aoe")]
     public float? ProjectileAOE { get; set; }
     public string? ProjectileSpawnOnHit { get; set; }
     public int? ProjectileSpawnCount { get; set; }
     public int? ProjectileCount { get; set; }
 
+    [YamlMember(Alias = "aoe_radius")]
     public float? AOERadius { get; set; }
+    [YamlMember(Alias = "aoe_scale_damage_by_distance")]
     public bool? AOEScaleDamageByDistance { get; set; }
+    [YamlMember(Alias = "aoe_status_effect")]
     public string? AOEStatusEffect { get; set; }
+    [YamlMember(Alias = "aoe_hit_owner")]
     public bool? AOEHitOwner { get; set; }
+    [YamlMember(Alias = "aoe_hit_friendly")]
     public bool? AOEHitFriendly { get; set; }
+    [YamlMember(Alias = "aoe_hit_enemy")]
     public bool? AOEHitEnemy { get; set; }
+    [YamlMember(Alias = "aoe_hit_characters")]
     public bool? AOEHitCharacters { get; set; }
+    [YamlMember(Alias = "aoe_hit_props")]
     public bool? AOEHitProps { get; set; }
 
     public float? DamageTrue { get; set; }
