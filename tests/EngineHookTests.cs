@@ -135,14 +135,23 @@ public class EngineHookTests
     public void AudioManAwake_RoutesTheMmBundlesAudioSourcesToSfx()
     {
         TestGame.EnsureStarted();
-        AssetBundle mm = LoadBundle("mm_bundle\nmm_footsteps ZNetView AudioSource\nmm_music AudioSource ParticleSystem");
-        GameObject go = new("_AudioMan");
-        go.SetActive(false);
-        AudioMan audio = go.AddComponent<AudioMan>();
-        audio.m_masterMixer = new AudioMixer();
         AudioMixerGroup sfx = new() { name = "SFX" };
-        audio.m_masterMixer.m_groups.AddRange(new[] { new AudioMixerGroup { name = "Music" }, sfx });
-        go.SetActive(true);
+        AudioMan Awake()
+        {
+            GameObject go = new("_AudioMan");
+            go.SetActive(false);
+            AudioMan audio = go.AddComponent<AudioMan>();
+            audio.m_masterMixer = new AudioMixer();
+            audio.m_masterMixer.m_groups.AddRange(new[] { new AudioMixerGroup { name = "Music" }, sfx });
+            go.SetActive(true);
+            return audio;
+        }
+        int mark = TestGame.LogMark();
+        Assert.Same(Awake(), AudioMan.instance);
+        Assert.Equal("", TestGame.LogSince(mark));
+
+        AssetBundle mm = LoadBundle("mm_bundle\nmm_footsteps ZNetView AudioSource\nmm_music AudioSource ParticleSystem");
+        Awake();
 
         AudioSource[] sources = mm.LoadAllAssets<GameObject>().SelectMany(p => p.GetComponentsInChildren<AudioSource>(true)).ToArray();
         Assert.Equal(2, sources.Length);

@@ -76,4 +76,23 @@ public class ItemYamlTests
         Assert.Equal(0.5f, drop.m_chance);
         Assert.Equal((1, 1), (drop.m_amountMin, drop.m_amountMax));
     }
+
+    [Fact]
+    public void Resistances_IgnoreCase_NormalRemovesTheModifier_UnknownNamesChangeNothing()
+    {
+        TestGame.EnsureStarted();
+        GameObject orc = ObjectDB.instance.GetItemPrefab("lotrs_orc_head");
+        HitData.DamageModifier? Modifier(HitData.DamageType type) =>
+            Shared(orc).m_damageModifiers.Where(m => m.m_type == type).Select(m => (HitData.DamageModifier?)m.m_modifier).SingleOrDefault();
+
+        using (TestGame.EditYaml("Items.yml", "lotrs_orc_head:\n  frost_resistance: veryresistant\n  poison_resistance: Weak\n"))
+            LoTRStuffPlugin.ItemYaml.ReloadAndApply();
+        Assert.Equal(HitData.DamageModifier.VeryResistant, Modifier(HitData.DamageType.Frost));
+
+        using (TestGame.EditYaml("Items.yml", "lotrs_orc_head:\n  frost_resistance: Normal\n  poison_resistance: Sturdy\n  blunt_resistance: Normal\n"))
+            LoTRStuffPlugin.ItemYaml.ReloadAndApply();
+        Assert.Null(Modifier(HitData.DamageType.Frost));
+        Assert.Null(Modifier(HitData.DamageType.Blunt));
+        Assert.Equal(HitData.DamageModifier.Weak, Modifier(HitData.DamageType.Poison));
+    }
 }

@@ -54,6 +54,9 @@ public class VersionCheckTests
         try
         {
             var (peer, serverSide, got) = Connect();
+            int mark = TestGame.LogMark();
+            SendVersion(serverSide, "1.0.8");
+            Assert.Contains("Received same version from server!", TestGame.LogSince(mark));
             SendVersion(serverSide, "2.0.0");
             Assert.Equal(new[] { "version 1.0.8" }, got);
             Assert.DoesNotContain(peer.m_rpc, RpcHandlers.ValidatedPeers);
