@@ -46,6 +46,7 @@ public class Terminal : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void InitTerminal()
     {
+        if (m_terminalInitialized) return;
         m_terminalInitialized = true;
     }
 
