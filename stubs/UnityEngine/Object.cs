@@ -169,8 +169,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)m_components[0];
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => m_activeSelf;
 
         public bool activeInHierarchy => m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -208,8 +206,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy && !m_isAsset) return Array.Empty<T>();
@@ -218,8 +214,6 @@ namespace UnityEngine
                     .SelectMany(c => c.gameObject.GetComponentsInChildren<T>(includeInactive)))
                 .ToArray();
         }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
     }
 
     public class Component : Object
@@ -237,10 +231,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public override string ToString() => m_gameObject?.name ?? "";
     }

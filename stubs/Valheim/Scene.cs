@@ -101,17 +101,17 @@ public class Game : MonoBehaviour
     public static Game instance;
 
     public bool m_firstSpawn = true;
-    public bool m_requestRespawn;
 
     private void Awake() => instance = this;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void RequestRespawn(float delay, bool afterDeath = false) => m_requestRespawn = true;
+    public void RequestRespawn(float delay, bool afterDeath = false)
+    {
+    }
 
-    /// <summary>Spawns the local player for a pending respawn request.</summary>
+    /// <summary>Spawns the local player; the host calls it after requesting the respawn.</summary>
     public Player SpawnPlayer()
     {
-        m_requestRespawn = false;
         m_firstSpawn = false;
         Player.m_localPlayer = new GameObject("Player").AddComponent<Player>();
         return Player.m_localPlayer;
