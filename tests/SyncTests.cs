@@ -46,9 +46,7 @@ public class SyncTests
         try
         {
             ReloadAll();
-            foreach (var f in Files.Where(f => f.File != "Attacks.yml")) Assert.Equal(f.Yaml, Synced(f.Identifier).Value);
-            LoTRStuff.YAML.Attack.SaveConfig();
-            Assert.Contains("knockback: 42", Synced("AttackConfigYaml").Value);
+            foreach (var f in Files) Assert.Equal(f.Yaml, Synced(f.Identifier).Value);
             Assert.All(GameValues(), v => Assert.Equal(42f, v));
 
             ZNet.instance.m_isServer = false;

@@ -284,6 +284,10 @@ public static class Attack
                 try
                 {
                     _attackConfigs = _deserializer.Deserialize<Dictionary<string, AttackStats>>(yamlText) ?? new();
+                    if (!_isUpdatingFromSync && _syncedYamlData != null && ZNet.instance?.IsServer() == true && _syncedYamlData.Value != yamlText)
+                    {
+                        _syncedYamlData.Value = yamlText;
+                    }
                 }
                 catch (Exception ex)
                 {
