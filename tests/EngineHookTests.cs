@@ -40,7 +40,6 @@ public class EngineHookTests
     public void RegisteredPrefabs_GetTheGamesMaterialsAndShaders_ThroughEveryInstantiate_AndTheNetViewWalk()
     {
         TestGame.EnsureStarted();
-        VanillaShaders.RebuildCache();
         VanillaShaders.RegisterShaderMapping("LoTR/Skin", "Custom/Creature");
         Material gameSkin = Resources.FindObjectsOfTypeAll<Material>().First(m => m.name == "creature_skin");
         Shader bundleCopy = new() { name = "Custom/Creature", isSupported = false, passCount = 0 };
@@ -48,6 +47,7 @@ public class EngineHookTests
         Material skinCopy = new(bundleCopy) { name = "creature_skin" };
         Material cloth = new(bundleCopy) { name = "goblin_cloth" };
         Material mapped = new(customSkin) { name = "goblin_mapped" };
+        VanillaShaders.RebuildCache();
 
         GameObject prefab = ZNetScene.instance.GetPrefab("fx_lotrs_goblin_hit");
         prefab.AddComponent<MeshRenderer>().sharedMaterials = new[] { skinCopy, cloth, mapped };
@@ -77,14 +77,15 @@ public class EngineHookTests
         GameObject trail = new("trail_fx");
         trail.AddComponent<MeshRenderer>().sharedMaterials = new[] { skinCopy };
         GameObject spark = new("spark_fx");
-        spark.AddComponent<MeshRenderer>().sharedMaterials = new[] { skinCopy };
+        spark.AddComponent<MeshRenderer>().sharedMaterials = new[] { cloth };
+        cloth.shader = bundleCopy;
         GameObject creature = ZNetScene.instance.GetPrefab("lotrs_goblin_melee");
         EffectHolder holder = creature.AddComponent<EffectHolder>();
         holder.m_trail = trail;
         holder.m_effects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = spark } };
         Object.Instantiate(creature);
         Assert.Same(gameSkin, trail.GetComponent<MeshRenderer>().sharedMaterials[0]);
-        Assert.Same(gameSkin, spark.GetComponent<MeshRenderer>().sharedMaterials[0]);
+        Assert.Same(GameShader("Custom/Creature"), spark.GetComponent<MeshRenderer>().sharedMaterials[0].shader);
         Object.Destroy(holder);
     }
 

@@ -487,10 +487,10 @@ public static class VanillaShaders
                 s_totalFixed++;
                 return cachedMaterial;
             }
-            return null;
         }
 
-        // No matching material found, try to fix using shader name mapping
+        // No other material of that name found (the cached one may be this material itself),
+        // try to fix using shader name mapping
         var shaderName = material.shader.name;
         var vanillaShaderName = shaderName;
 
