@@ -7,10 +7,13 @@ public class CreatureYamlTests
 {
     private const string Orc = """
         lotrs_orc:
+          name: Orc Captain
           health: 250
           walk_speed: 3
           run_speed: 8
           jump_force: 6
+          jump_force_tired_factor: 0.7
+          jump_stamina_usage: 12
           can_swim: true
           swim_speed: 2.5
           tolerate_fire: true
@@ -28,6 +31,7 @@ public class CreatureYamlTests
           fed_duration: 600
           taming_time: 1200
           spawns_tamed: true
+          can_be_tamed: true
           can_spawn: true
           spawn_chance: 35
           maximum: 4
@@ -66,6 +70,7 @@ public class CreatureYamlTests
         {
             Humanoid character = orc.GetComponent<Humanoid>();
             Assert.Equal((250f, 3f, 8f, 6f, 2.5f), (character.m_health, character.m_walkSpeed, character.m_runSpeed, character.m_jumpForce, character.m_swimSpeed));
+            Assert.Equal(("Orc Captain", 0.7f, 12f), (character.m_name, character.m_jumpForceTiredFactor, character.m_jumpStaminaUsage));
             Assert.True(character.m_canSwim && character.m_tolerateFire);
             Assert.Equal((HitData.DamageModifier.Weak, HitData.DamageModifier.Immune), (character.m_damageModifiers.m_fire, character.m_damageModifiers.m_spirit));
             Assert.Equal(Character.Faction.Undead, character.m_faction);
@@ -79,7 +84,7 @@ public class CreatureYamlTests
         Assert.Equal(("Wood", 2, 3, 0.5f), (drop.m_prefab.name, drop.m_amountMin, drop.m_amountMax, drop.m_chance));
 
         CreatureManager.Creature spawn = LoTRStuff.Registration.Creature.Orc;
-        Assert.True(spawn.CanSpawn);
+        Assert.True(spawn.CanSpawn && spawn.CanBeTamed);
         Assert.Equal((35f, 4, 300, 20f), (spawn.SpawnChance, spawn.Maximum, spawn.CheckSpawnInterval, spawn.SpawnAltitude));
         Assert.False(spawn.CanHaveStars || spawn.AttackImmediately);
         Assert.Equal((new Range(2, 5), new Range(10, 200), new Range(1, 3)), (spawn.GroupSize, spawn.RequiredAltitude, spawn.RequiredOceanDepth));

@@ -45,6 +45,9 @@ public class PieceYamlTests
             """))
         {
             new GameObject("Hud").AddComponent<Hud>();
+            TestGame.AwakeObjectDB();
+            Prefab("piece_workbench").GetComponent<WearNTear>().m_damages.m_fire = HitData.DamageModifier.Normal;
+            LoTRStuff.YAML.Piece.ReloadAndApply();
         }
 
         Piece bench = Prefab("piece_workbench").GetComponent<Piece>();

@@ -338,6 +338,7 @@ public static class Creature
 
         if (character != null)
         {
+            if (!string.IsNullOrEmpty(config.Name)) character.m_name = config.Name;
             if (config.CrouchSpeed.HasValue) character.m_crouchSpeed = config.CrouchSpeed.Value;
             if (config.WalkSpeed.HasValue) character.m_walkSpeed = config.WalkSpeed.Value;
             if (config.Speed.HasValue) character.m_speed = config.Speed.Value;
@@ -351,6 +352,8 @@ public static class Creature
         {
             if (config.JumpForce.HasValue) character.m_jumpForce = config.JumpForce.Value;
             if (config.JumpForceForward.HasValue) character.m_jumpForceForward = config.JumpForceForward.Value;
+            if (config.JumpForceTiredFactor.HasValue) character.m_jumpForceTiredFactor = config.JumpForceTiredFactor.Value;
+            if (config.JumpStaminaUsage.HasValue) character.m_jumpStaminaUsage = config.JumpStaminaUsage.Value;
             if (config.AirControl.HasValue) character.m_airControl = config.AirControl.Value;
         }
 
@@ -438,6 +441,7 @@ public static class Creature
         // clear it.
         if (!string.IsNullOrEmpty(config.FoodItems)) creature.FoodItems = config.FoodItems;
 
+        if (config.CanBeTamed.HasValue) creature.CanBeTamed = config.CanBeTamed.Value;
         if (config.CanSpawn.HasValue) creature.CanSpawn = config.CanSpawn.Value;
         if (config.SpawnChance.HasValue) creature.SpawnChance = config.SpawnChance.Value;
         if (config.Maximum.HasValue) creature.Maximum = config.Maximum.Value;
@@ -567,6 +571,7 @@ public static class Creature
             if (config.Health.HasValue && humanoid != null)
                 humanoid.m_health = config.Health.Value;
 
+            if (!string.IsNullOrEmpty(config.Name)) character.m_name = config.Name;
             if (config.CrouchSpeed.HasValue) character.m_crouchSpeed = config.CrouchSpeed.Value;
             if (config.WalkSpeed.HasValue) character.m_walkSpeed = config.WalkSpeed.Value;
             if (config.Speed.HasValue) character.m_speed = config.Speed.Value;
@@ -577,6 +582,8 @@ public static class Creature
 
             if (config.JumpForce.HasValue) character.m_jumpForce = config.JumpForce.Value;
             if (config.JumpForceForward.HasValue) character.m_jumpForceForward = config.JumpForceForward.Value;
+            if (config.JumpForceTiredFactor.HasValue) character.m_jumpForceTiredFactor = config.JumpForceTiredFactor.Value;
+            if (config.JumpStaminaUsage.HasValue) character.m_jumpStaminaUsage = config.JumpStaminaUsage.Value;
             if (config.AirControl.HasValue) character.m_airControl = config.AirControl.Value;
 
             if (config.CanSwim.HasValue) character.m_canSwim = config.CanSwim.Value;

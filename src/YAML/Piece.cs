@@ -602,11 +602,11 @@ public static class Piece
                 
                 if (config.DamageModifiers != null && config.DamageModifiers.Count > 0)
                 {
-                    sb.AppendLine("  # Damage Resistances:");
+                    sb.AppendLine($"{PadToColumn("  damage_modifiers:", 100)}# Damage Resistances");
                     foreach (var mod in config.DamageModifiers)
                     {
-                        // Written keys look like blunt_modifier, built from the lowercased key.
-                        sb.AppendLine($"{PadToColumn($"  {mod.Key.ToLower()}_modifier: {mod.Value}", 100)}# Damage modifier for {mod.Key}");
+                        // Each modifier is nested under damage_modifiers as Type: Modifier, as it is read back.
+                        sb.AppendLine($"{PadToColumn($"    {mod.Key}: {mod.Value}", 100)}# Damage modifier for {mod.Key}");
                     }
                 }
                 sb.AppendLine();
