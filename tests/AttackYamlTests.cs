@@ -33,10 +33,16 @@ public class AttackYamlTests
               ai_attack_max_angle: 15
               speed_factor: 0.8
               tool_tier: 2
+            lotrs_goblin_melee_swipe_right:
+              damage:
+                fire: 7
             """))
         {
             LoTRStuff.YAML.Attack.ReloadAndApply();
+            LoTRStuff.YAML.Attack.SaveConfig();
+            LoTRStuff.YAML.Attack.ReloadAndApply();
         }
+        Assert.Equal(7f, LoTRStuff.YAML.Attack.GetConfig("lotrs_goblin_melee_swipe_right").Damage.Fire);
 
         ItemDrop.ItemData.SharedData shared = ObjectDB.instance.GetItemPrefab("lotrs_goblin_melee_swipe_left").GetComponent<ItemDrop>().m_itemData.m_shared;
         Assert.Equal((25f, 5f, 1f), (shared.m_damages.m_slash, shared.m_damages.m_blunt, shared.m_damages.m_spirit));

@@ -16,6 +16,7 @@ public class CreatureYamlTests
           jump_stamina_usage: 12
           can_swim: true
           swim_speed: 2.5
+          swim_acceleration: 0.05
           tolerate_fire: true
           damage_modifiers:
             Fire: Weak
@@ -52,7 +53,7 @@ public class CreatureYamlTests
           drops:
             Wood:
               amount: {min: 2, max: 3}
-              drop_chance: 0.5
+              drop_chance: 0.25
         """;
 
     [Fact]
@@ -64,6 +65,8 @@ public class CreatureYamlTests
         using (TestGame.EditYaml("Creatures.yml", Orc))
         {
             Creature.ReloadAndApply();
+            Creature.SaveConfig();
+            Creature.ReloadAndApply();
         }
 
         foreach (GameObject orc in new[] { prefab, live })
@@ -72,6 +75,7 @@ public class CreatureYamlTests
             Assert.Equal((250f, 3f, 8f, 6f, 2.5f), (character.m_health, character.m_walkSpeed, character.m_runSpeed, character.m_jumpForce, character.m_swimSpeed));
             Assert.Equal(("Orc Captain", 0.7f, 12f), (character.m_name, character.m_jumpForceTiredFactor, character.m_jumpStaminaUsage));
             Assert.True(character.m_canSwim && character.m_tolerateFire);
+            Assert.Equal(0.05f, character.m_swimAcceleration);
             Assert.Equal((HitData.DamageModifier.Weak, HitData.DamageModifier.Immune), (character.m_damageModifiers.m_fire, character.m_damageModifiers.m_spirit));
             Assert.Equal(Character.Faction.Undead, character.m_faction);
             MonsterAI ai = orc.GetComponent<MonsterAI>();
@@ -81,7 +85,7 @@ public class CreatureYamlTests
             Assert.Equal((600f, 1200f, true), (tameable.m_fedDuration, tameable.m_tamingTime, tameable.m_startsTamed));
         }
         CharacterDrop.Drop drop = Assert.Single(prefab.GetComponent<CharacterDrop>().m_drops);
-        Assert.Equal(("Wood", 2, 3, 0.5f), (drop.m_prefab.name, drop.m_amountMin, drop.m_amountMax, drop.m_chance));
+        Assert.Equal(("Wood", 2, 3, 0.25f), (drop.m_prefab.name, drop.m_amountMin, drop.m_amountMax, drop.m_chance));
 
         CreatureManager.Creature spawn = LoTRStuff.Registration.Creature.Orc;
         Assert.True(spawn.CanSpawn && spawn.CanBeTamed);

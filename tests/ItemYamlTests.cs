@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using LoTRStuff;
 using UnityEngine;
@@ -15,6 +16,7 @@ public class ItemYamlTests
         GameObject placed = (GameObject)Object.Instantiate(head);
         using (TestGame.EditYaml("Items.yml", """
             lotrs_goblin_head:
+              item_type: Weapon
               weight: 3.5
               max_stack_size: 20
               value: 7
@@ -22,7 +24,7 @@ public class ItemYamlTests
               armor: 4
               block_armor: 12
               food_health: 30
-              damage_slash: 15
+              damage_slash: 15.5
               damage_slash_per_level: 2
               attack_stamina: 9
               aoe_radius: 6
@@ -35,7 +37,7 @@ public class ItemYamlTests
                 Tar: 2
               craft_amount: 3
               require_one_ingredient: true
-              quality_multiplier: 2
+              quality_multiplier: 2.5
               drops:
                 lotrs_goblin_melee: 0.5
             Wood:
@@ -43,6 +45,12 @@ public class ItemYamlTests
             """))
         {
             LoTRStuffPlugin.ItemYaml.ReloadAndApply();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            LoTRStuffPlugin.ItemYaml.SaveConfig();
+            CultureInfo.CurrentCulture = culture;
+            string Written(string key) => TestGame.YamlValue("Items.yml", "lotrs_goblin_head", key);
+            Assert.Equal(("15.5", "2.5", "0.5"), (Written("damage_slash"), Written("quality_multiplier"), Written("lotrs_goblin_melee")));
         }
 
         foreach (ItemDrop.ItemData.SharedData shared in new[] { Shared(head), Shared(placed) })
@@ -54,7 +62,7 @@ public class ItemYamlTests
             Assert.Equal(4f, shared.m_armor);
             Assert.Equal(12f, shared.m_blockPower);
             Assert.Equal(30f, shared.m_food);
-            Assert.Equal(15f, shared.m_damages.m_slash);
+            Assert.Equal(15.5f, shared.m_damages.m_slash);
             Assert.Equal(2f, shared.m_damagesPerLevel.m_slash);
             Assert.Equal(9f, shared.m_attack.m_attackStamina);
             Assert.Contains(shared.m_damageModifiers, m => m.m_type == HitData.DamageType.Fire && m.m_modifier == HitData.DamageModifier.Resistant);
@@ -69,7 +77,7 @@ public class ItemYamlTests
         Assert.Equal(2, recipe.m_minStationLevel);
         Assert.Equal(3, recipe.m_amount);
         Assert.True(recipe.m_requireOnlyOneIngredient);
-        Assert.Equal(2f, recipe.m_qualityResultAmountMultiplier);
+        Assert.Equal(2.5f, recipe.m_qualityResultAmountMultiplier);
         Assert.Equal(new[] { ("Wood", 5, 0), ("Tar", 0, 2) }, recipe.m_resources.Select(r => (r.m_resItem.name, r.m_amount, r.m_amountPerLevel)));
 
         CharacterDrop.Drop drop = ZNetScene.instance.GetPrefab("lotrs_goblin_melee").GetComponent<CharacterDrop>().m_drops.Single(d => d.m_prefab == head);

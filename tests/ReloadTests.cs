@@ -24,7 +24,7 @@ public class ReloadTests
             Assert.Equal("77", TestGame.YamlValue("Attacks.yml", "lotrs_gollum_jump", "knockback"));
             Assert.Equal("1", TestGame.YamlValue("Attacks.yml", "lotrs_gollum_jump", "damage_multiplier"));
             Assert.Equal("0", TestGame.YamlValue("Attacks.yml", "lotrs_throw_poop", "knockback"));
-            Assert.Equal("44.0", TestGame.YamlValue("Creatures.yml", "lotrs_dwarf", "run_speed"));
+            Assert.Equal("44", TestGame.YamlValue("Creatures.yml", "lotrs_dwarf", "run_speed"));
             Assert.Equal("false", TestGame.YamlValue("Creatures.yml", "lotrs_dwarf", "can_spawn"));
             Assert.NotNull(TestGame.YamlValue("Creatures.yml", "lotrs_elf", "health"));
         }

@@ -47,6 +47,7 @@ public class SyncTests
         {
             ReloadAll();
             foreach (var f in Files) Assert.Equal(f.Yaml, Synced(f.Identifier).Value);
+            foreach (var f in Files) Assert.Equal(f.Yaml, File.ReadAllText(TestGame.YamlPath(f.File)));
             Assert.All(GameValues(), v => Assert.Equal(42f, v));
 
             ZNet.instance.m_isServer = false;

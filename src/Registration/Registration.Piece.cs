@@ -199,13 +199,13 @@ public static class Piece
     public static void RefreshConfigsFromPrefabs()
     {
         // Capture any additional defaults from prefabs after full initialization
-        var pieceFields = typeof(Piece).GetFields(BindingFlags.Public | BindingFlags.Static);
+        var pieceProperties = typeof(Piece).GetProperties(BindingFlags.Public | BindingFlags.Static);
         
-        foreach (var field in pieceFields)
+        foreach (var property in pieceProperties)
         {
-            if (field.FieldType == typeof(BuildPiece))
+            if (property.PropertyType == typeof(BuildPiece))
             {
-                var piece = field.GetValue(null) as BuildPiece;
+                var piece = property.GetValue(null) as BuildPiece;
                 if (piece?.Prefab == null) continue;
 
                 var existingConfig = YAML.Piece.GetConfig(piece.Prefab.name);

@@ -373,9 +373,8 @@ public static class Attack
                 var attack = item.Value;
 
                 sb.AppendLine($"  # ===== DAMAGE =====");
-                // The damage block is written only when true, slash, pierce or blunt is set. Other
-                // damage types alone are then not written, so they drop out of a regenerated file.
-                if (attack.Damage != null && (attack.Damage.True != null || attack.Damage.Slash != null || attack.Damage.Pierce != null || attack.Damage.Blunt != null))
+                // The damage block is written whenever damage is set; unset types are left empty.
+                if (attack.Damage != null)
                 {
                     sb.AppendLine(PadToColumn($"  damage:", 100) + "# Base damage values for this attack");
                     sb.AppendLine(PadToColumn($"    true: {F(attack.Damage.True)}", 100) + $"# Default: {F(attack.Damage.True)} | Physical damage (0-500)");
@@ -477,7 +476,7 @@ public static class Attack
     private static void OnYamlDataChanged()
     {
         // An empty value is ignored and the current settings are kept.
-        if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value)) return;
+        if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value) || ZNet.instance?.IsServer() == true) return;
 
         try
         {

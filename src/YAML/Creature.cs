@@ -294,10 +294,10 @@ namespace LoTRStuff.YAML
                     sb.AppendLine("  # ===== CREATURE STATS =====");
                     // A null value leaves the key with no text after the colon, and YAML reads
                     // that as null. This is how unset values round-trip as unset.
-                    sb.AppendLine($"{PadToColumn($"  health: {config.Health?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.Health?.ToString("F1", CultureInfo.InvariantCulture)} | Creature health (1-10000)");
-                    sb.AppendLine($"{PadToColumn($"  stamina: {config.Stamina?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.Stamina?.ToString("F1", CultureInfo.InvariantCulture)} | Max stamina when mounted (1-1000)");
-                    sb.AppendLine($"{PadToColumn($"  stamina_regen: {config.StaminaRegen?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.StaminaRegen?.ToString("F1", CultureInfo.InvariantCulture)} | Stamina regen per second (0.1-100.0)");
-                    sb.AppendLine($"{PadToColumn($"  stamina_regen_hungry: {config.StaminaRegenHungry?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.StaminaRegenHungry?.ToString("F1", CultureInfo.InvariantCulture)} | Stamina regen when hungry (0.1-50.0)");
+                    sb.AppendLine($"{PadToColumn($"  health: {config.Health?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.Health?.ToString(CultureInfo.InvariantCulture)} | Creature health (1-10000)");
+                    sb.AppendLine($"{PadToColumn($"  stamina: {config.Stamina?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.Stamina?.ToString(CultureInfo.InvariantCulture)} | Max stamina when mounted (1-1000)");
+                    sb.AppendLine($"{PadToColumn($"  stamina_regen: {config.StaminaRegen?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.StaminaRegen?.ToString(CultureInfo.InvariantCulture)} | Stamina regen per second (0.1-100.0)");
+                    sb.AppendLine($"{PadToColumn($"  stamina_regen_hungry: {config.StaminaRegenHungry?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.StaminaRegenHungry?.ToString(CultureInfo.InvariantCulture)} | Stamina regen when hungry (0.1-50.0)");
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== DAMAGE RESISTANCES =====");
@@ -318,43 +318,43 @@ namespace LoTRStuff.YAML
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== MOVEMENT - GROUND =====");
-                    sb.AppendLine($"{PadToColumn($"  crouch_speed: {config.CrouchSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.CrouchSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Crouching speed (0.1-5.0)");
-                    sb.AppendLine($"{PadToColumn($"  walk_speed: {config.WalkSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.WalkSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Walking speed (0.1-10.0)");
-                    sb.AppendLine($"{PadToColumn($"  speed: {config.Speed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.Speed?.ToString("F1", CultureInfo.InvariantCulture)} | Base movement speed (0.1-10.0)");
-                    sb.AppendLine($"{PadToColumn($"  run_speed: {config.RunSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.RunSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Running speed (0.1-20.0)");
-                    sb.AppendLine($"{PadToColumn($"  turn_speed: {config.TurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.TurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Turn speed while walking (1-500)");
-                    sb.AppendLine($"{PadToColumn($"  run_turn_speed: {config.RunTurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.RunTurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Turn speed while running (1-500)");
-                    sb.AppendLine($"{PadToColumn($"  acceleration: {config.Acceleration?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.Acceleration?.ToString("F1", CultureInfo.InvariantCulture)} | Movement acceleration (0.1-10.0)");
+                    sb.AppendLine($"{PadToColumn($"  crouch_speed: {config.CrouchSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.CrouchSpeed?.ToString(CultureInfo.InvariantCulture)} | Crouching speed (0.1-5.0)");
+                    sb.AppendLine($"{PadToColumn($"  walk_speed: {config.WalkSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.WalkSpeed?.ToString(CultureInfo.InvariantCulture)} | Walking speed (0.1-10.0)");
+                    sb.AppendLine($"{PadToColumn($"  speed: {config.Speed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.Speed?.ToString(CultureInfo.InvariantCulture)} | Base movement speed (0.1-10.0)");
+                    sb.AppendLine($"{PadToColumn($"  run_speed: {config.RunSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.RunSpeed?.ToString(CultureInfo.InvariantCulture)} | Running speed (0.1-20.0)");
+                    sb.AppendLine($"{PadToColumn($"  turn_speed: {config.TurnSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.TurnSpeed?.ToString(CultureInfo.InvariantCulture)} | Turn speed while walking (1-500)");
+                    sb.AppendLine($"{PadToColumn($"  run_turn_speed: {config.RunTurnSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.RunTurnSpeed?.ToString(CultureInfo.InvariantCulture)} | Turn speed while running (1-500)");
+                    sb.AppendLine($"{PadToColumn($"  acceleration: {config.Acceleration?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.Acceleration?.ToString(CultureInfo.InvariantCulture)} | Movement acceleration (0.1-10.0)");
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== MOVEMENT - JUMPING =====");
-                    sb.AppendLine($"{PadToColumn($"  jump_force: {config.JumpForce?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForce?.ToString("F1", CultureInfo.InvariantCulture)} | Vertical jump force (0-20)");
-                    sb.AppendLine($"{PadToColumn($"  jump_force_forward: {config.JumpForceForward?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForceForward?.ToString("F1", CultureInfo.InvariantCulture)} | Forward momentum when jumping (0-10)");
-                    sb.AppendLine($"{PadToColumn($"  jump_force_tired_factor: {config.JumpForceTiredFactor?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForceTiredFactor?.ToString("F1", CultureInfo.InvariantCulture)} | Jump force multiplier when tired (0-1)");
-                    sb.AppendLine($"{PadToColumn($"  jump_stamina_usage: {config.JumpStaminaUsage?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpStaminaUsage?.ToString("F1", CultureInfo.InvariantCulture)} | Stamina cost per jump (0-50)");
-                    sb.AppendLine($"{PadToColumn($"  air_control: {config.AirControl?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.AirControl?.ToString("F1", CultureInfo.InvariantCulture)} | Air control while jumping (0-1)");
+                    sb.AppendLine($"{PadToColumn($"  jump_force: {config.JumpForce?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForce?.ToString(CultureInfo.InvariantCulture)} | Vertical jump force (0-20)");
+                    sb.AppendLine($"{PadToColumn($"  jump_force_forward: {config.JumpForceForward?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForceForward?.ToString(CultureInfo.InvariantCulture)} | Forward momentum when jumping (0-10)");
+                    sb.AppendLine($"{PadToColumn($"  jump_force_tired_factor: {config.JumpForceTiredFactor?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpForceTiredFactor?.ToString(CultureInfo.InvariantCulture)} | Jump force multiplier when tired (0-1)");
+                    sb.AppendLine($"{PadToColumn($"  jump_stamina_usage: {config.JumpStaminaUsage?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.JumpStaminaUsage?.ToString(CultureInfo.InvariantCulture)} | Stamina cost per jump (0-50)");
+                    sb.AppendLine($"{PadToColumn($"  air_control: {config.AirControl?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.AirControl?.ToString(CultureInfo.InvariantCulture)} | Air control while jumping (0-1)");
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== MOVEMENT - SWIMMING =====");
                     // Booleans are lower-cased because bool.ToString gives "True" or "False".
                     sb.AppendLine($"{PadToColumn($"  can_swim: {config.CanSwim?.ToString().ToLower()}", 100)}# Default: {config.CanSwim?.ToString().ToLower()} | Options: true, false | Can swim in water");
-                    sb.AppendLine($"{PadToColumn($"  swim_depth: {config.SwimDepth?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimDepth?.ToString("F1", CultureInfo.InvariantCulture)} | Minimum water depth to swim (0.1-5.0)");
-                    sb.AppendLine($"{PadToColumn($"  swim_speed: {config.SwimSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Swimming speed (0.1-10.0)");
-                    sb.AppendLine($"{PadToColumn($"  swim_turn_speed: {config.SwimTurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimTurnSpeed?.ToString("F1", CultureInfo.InvariantCulture)} | Turn speed while swimming (1-200)");
-                    sb.AppendLine($"{PadToColumn($"  swim_acceleration: {config.SwimAcceleration?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimAcceleration?.ToString("F1", CultureInfo.InvariantCulture)} | Swimming acceleration (0.01-1.0)");
+                    sb.AppendLine($"{PadToColumn($"  swim_depth: {config.SwimDepth?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimDepth?.ToString(CultureInfo.InvariantCulture)} | Minimum water depth to swim (0.1-5.0)");
+                    sb.AppendLine($"{PadToColumn($"  swim_speed: {config.SwimSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimSpeed?.ToString(CultureInfo.InvariantCulture)} | Swimming speed (0.1-10.0)");
+                    sb.AppendLine($"{PadToColumn($"  swim_turn_speed: {config.SwimTurnSpeed?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimTurnSpeed?.ToString(CultureInfo.InvariantCulture)} | Turn speed while swimming (1-200)");
+                    sb.AppendLine($"{PadToColumn($"  swim_acceleration: {config.SwimAcceleration?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SwimAcceleration?.ToString(CultureInfo.InvariantCulture)} | Swimming acceleration (0.01-1.0)");
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== AI - DETECTION =====");
-                    sb.AppendLine($"{PadToColumn($"  view_range: {config.ViewRange?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.ViewRange?.ToString("F1", CultureInfo.InvariantCulture)} | How far creature can see (5-100)");
-                    sb.AppendLine($"{PadToColumn($"  view_angle: {config.ViewAngle?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.ViewAngle?.ToString("F1", CultureInfo.InvariantCulture)} | Field of view angle (10-180)");
-                    sb.AppendLine($"{PadToColumn($"  hear_range: {config.HearRange?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.HearRange?.ToString("F1", CultureInfo.InvariantCulture)} | How far creature can see (5-100)");
-                    sb.AppendLine($"{PadToColumn($"  mist_vision: {config.MistVision?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.MistVision?.ToString("F1", CultureInfo.InvariantCulture)} | Can see through mist (0-1)");
+                    sb.AppendLine($"{PadToColumn($"  view_range: {config.ViewRange?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.ViewRange?.ToString(CultureInfo.InvariantCulture)} | How far creature can see (5-100)");
+                    sb.AppendLine($"{PadToColumn($"  view_angle: {config.ViewAngle?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.ViewAngle?.ToString(CultureInfo.InvariantCulture)} | Field of view angle (10-180)");
+                    sb.AppendLine($"{PadToColumn($"  hear_range: {config.HearRange?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.HearRange?.ToString(CultureInfo.InvariantCulture)} | How far creature can see (5-100)");
+                    sb.AppendLine($"{PadToColumn($"  mist_vision: {config.MistVision?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.MistVision?.ToString(CultureInfo.InvariantCulture)} | Can see through mist (0-1)");
                     sb.AppendLine();
 
                     sb.AppendLine("  # ===== AI - AGGRESSION =====");
-                    sb.AppendLine($"{PadToColumn($"  alert_range: {config.AlertRange?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.AlertRange?.ToString("F1", CultureInfo.InvariantCulture)} | Alert range for nearby creatures (5-100)");
-                    sb.AppendLine($"{PadToColumn($"  flee_if_low_health: {config.FleeIfLowHealth?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.FleeIfLowHealth?.ToString("F1", CultureInfo.InvariantCulture)} | Flee when health below this (0-1)");
-                    sb.AppendLine($"{PadToColumn($"  max_chase_distance: {config.MaxChaseDistance?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.MaxChaseDistance?.ToString("F1", CultureInfo.InvariantCulture)} | Max distance to chase target (0-500)");
+                    sb.AppendLine($"{PadToColumn($"  alert_range: {config.AlertRange?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.AlertRange?.ToString(CultureInfo.InvariantCulture)} | Alert range for nearby creatures (5-100)");
+                    sb.AppendLine($"{PadToColumn($"  flee_if_low_health: {config.FleeIfLowHealth?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.FleeIfLowHealth?.ToString(CultureInfo.InvariantCulture)} | Flee when health below this (0-1)");
+                    sb.AppendLine($"{PadToColumn($"  max_chase_distance: {config.MaxChaseDistance?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.MaxChaseDistance?.ToString(CultureInfo.InvariantCulture)} | Max distance to chase target (0-500)");
                     sb.AppendLine($"{PadToColumn($"  attack_player_objects: {config.AttackPlayerObjects?.ToString().ToLower()}", 100)}# Default: {config.AttackPlayerObjects?.ToString().ToLower()} | Options: true, false | Attacks player-built structures");
                     sb.AppendLine($"{PadToColumn($"  enable_hunt_player: {config.EnableHuntPlayer?.ToString().ToLower()}", 100)}# Default: {config.EnableHuntPlayer?.ToString().ToLower()} | Options: true, false | Actively hunts players");
                     sb.AppendLine($"{PadToColumn($"  circulate_while_charging: {config.CirculateWhileCharging?.ToString().ToLower()}", 100)}# Default: {config.CirculateWhileCharging?.ToString().ToLower()} | Options: true, false | Circles target while charging attack");
@@ -382,8 +382,8 @@ namespace LoTRStuff.YAML
                     sb.AppendLine($"{PadToColumn($"  faction: {fac}", 100)}# Default: {fac} | Faction name");
                     var foods = string.IsNullOrEmpty(config.FoodItems) ? "None" : config.FoodItems;
                     sb.AppendLine($"{PadToColumn($"  food_items: {foods}", 100)}# Default: {foods} | Comma-separated list of food items");
-                    sb.AppendLine($"{PadToColumn($"  fed_duration: {config.FedDuration?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.FedDuration?.ToString("F1", CultureInfo.InvariantCulture)} | Duration creature stays fed in seconds (1-7200)");
-                    sb.AppendLine($"{PadToColumn($"  taming_time: {config.TamingTime?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.TamingTime?.ToString("F1", CultureInfo.InvariantCulture)} | Time in seconds to tame (1-7200)");
+                    sb.AppendLine($"{PadToColumn($"  fed_duration: {config.FedDuration?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.FedDuration?.ToString(CultureInfo.InvariantCulture)} | Duration creature stays fed in seconds (1-7200)");
+                    sb.AppendLine($"{PadToColumn($"  taming_time: {config.TamingTime?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.TamingTime?.ToString(CultureInfo.InvariantCulture)} | Time in seconds to tame (1-7200)");
                     sb.AppendLine($"{PadToColumn($"  spawns_tamed: {config.SpawnsTamed?.ToString().ToLower()}", 100)}# Default: {config.SpawnsTamed?.ToString().ToLower()} | Options: true, false | Spawns already tamed");
                     sb.AppendLine();
 
@@ -391,10 +391,10 @@ namespace LoTRStuff.YAML
                     sb.AppendLine($"{PadToColumn($"  can_spawn: {config.CanSpawn?.ToString().ToLower()}", 100)}# Default: {config.CanSpawn?.ToString().ToLower()} | Options: true, false | Spawns naturally in world");
                     sb.AppendLine($"{PadToColumn($"  biome: {config.Biome}", 100)}# Default: {config.Biome} | Options: Meadows, BlackForest, Swamp, Mountain, Plains, Mistlands, AshLands, DeepNorth, Ocean | Biome where creature spawns");
                     sb.AppendLine($"{PadToColumn($"  specific_spawn_time: {config.SpecificSpawnTime}", 100)}# Default: {config.SpecificSpawnTime} | Options: Always, Day, Night | Time of day when creature can spawn");
-                    sb.AppendLine($"{PadToColumn($"  spawn_chance: {config.SpawnChance?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SpawnChance?.ToString("F1", CultureInfo.InvariantCulture)} | Spawn chance percentage (0.0-100.0)");
+                    sb.AppendLine($"{PadToColumn($"  spawn_chance: {config.SpawnChance?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SpawnChance?.ToString(CultureInfo.InvariantCulture)} | Spawn chance percentage (0.0-100.0)");
                     sb.AppendLine($"{PadToColumn($"  maximum: {config.Maximum}", 100)}# Default: {config.Maximum} | Max creatures in area (1-100)");
                     sb.AppendLine($"{PadToColumn($"  check_spawn_interval: {config.CheckSpawnInterval}", 100)}# Default: {config.CheckSpawnInterval} | Spawn check interval in seconds (1-3600)");
-                    sb.AppendLine($"{PadToColumn($"  spawn_altitude: {config.SpawnAltitude?.ToString("F1", CultureInfo.InvariantCulture)}", 100)}# Default: {config.SpawnAltitude?.ToString("F1", CultureInfo.InvariantCulture)} | Height from ground to spawn (-100.0-100.0)");
+                    sb.AppendLine($"{PadToColumn($"  spawn_altitude: {config.SpawnAltitude?.ToString(CultureInfo.InvariantCulture)}", 100)}# Default: {config.SpawnAltitude?.ToString(CultureInfo.InvariantCulture)} | Height from ground to spawn (-100.0-100.0)");
                     sb.AppendLine($"{PadToColumn($"  can_have_stars: {config.CanHaveStars}", 100)}# Default: {config.CanHaveStars} | Options: true, false | Can spawn with star levels");
                     sb.AppendLine($"{PadToColumn($"  attack_immediately: {config.AttackImmediately}", 100)}# Default: {config.AttackImmediately} | Options: true, false | Attacks on sight without hesitation");
                     sb.AppendLine($"{PadToColumn($"  forest_spawn: {config.ForestSpawn}", 100)}# Default: {config.ForestSpawn} | Options: Both, ForestOnly, OutsideForest | Forest spawn requirement");
@@ -407,24 +407,24 @@ namespace LoTRStuff.YAML
                         sb.AppendLine($"{PadToColumn("  required_altitude:", 100)}# Default: min-max range | Altitude range required (-100 to 1000)");
                         // These lines use fixed padding rather than PadToColumn, so their comments
                         // do not line up at column 100 the way the other lines do.
-                        sb.AppendLine($"    min: {config.RequiredAltitude.Min.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredAltitude.Min.ToString("F1", CultureInfo.InvariantCulture)} | Minimum altitude");
-                        sb.AppendLine($"    max: {config.RequiredAltitude.Max.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredAltitude.Max.ToString("F1", CultureInfo.InvariantCulture)} | Maximum altitude");
+                        sb.AppendLine($"    min: {config.RequiredAltitude.Min.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredAltitude.Min.ToString(CultureInfo.InvariantCulture)} | Minimum altitude");
+                        sb.AppendLine($"    max: {config.RequiredAltitude.Max.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredAltitude.Max.ToString(CultureInfo.InvariantCulture)} | Maximum altitude");
                     }
                     else sb.AppendLine($"{PadToColumn("  # required_altitude:", 100)}# Altitude range required (-100 to 1000)");
 
                     if (config.RequiredOceanDepth != null)
                     {
                         sb.AppendLine($"{PadToColumn("  required_ocean_depth:", 100)}# Default: min-max range | Ocean depth range required (0 to 100)");
-                        sb.AppendLine($"    min: {config.RequiredOceanDepth.Min.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredOceanDepth.Min.ToString("F1", CultureInfo.InvariantCulture)} | Minimum ocean depth");
-                        sb.AppendLine($"    max: {config.RequiredOceanDepth.Max.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredOceanDepth.Max.ToString("F1", CultureInfo.InvariantCulture)} | Maximum ocean depth");
+                        sb.AppendLine($"    min: {config.RequiredOceanDepth.Min.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredOceanDepth.Min.ToString(CultureInfo.InvariantCulture)} | Minimum ocean depth");
+                        sb.AppendLine($"    max: {config.RequiredOceanDepth.Max.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.RequiredOceanDepth.Max.ToString(CultureInfo.InvariantCulture)} | Maximum ocean depth");
                     }
                     else sb.AppendLine($"{PadToColumn("  # required_ocean_depth:", 100)}# Ocean depth range required (0 to 100)");
 
                     if (config.GroupSize != null)
                     {
                         sb.AppendLine($"{PadToColumn("  group_size:", 100)}# Default: min-max range | Group size range (1 to 10)");
-                        sb.AppendLine($"    min: {config.GroupSize.Min.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.GroupSize.Min.ToString("F1", CultureInfo.InvariantCulture)} | Minimum group size");
-                        sb.AppendLine($"    max: {config.GroupSize.Max.ToString("F1", CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.GroupSize.Max.ToString("F1", CultureInfo.InvariantCulture)} | Maximum group size");
+                        sb.AppendLine($"    min: {config.GroupSize.Min.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.GroupSize.Min.ToString(CultureInfo.InvariantCulture)} | Minimum group size");
+                        sb.AppendLine($"    max: {config.GroupSize.Max.ToString(CultureInfo.InvariantCulture)}                                                                                                    # Default: {config.GroupSize.Max.ToString(CultureInfo.InvariantCulture)} | Maximum group size");
                     }
                     else sb.AppendLine($"{PadToColumn("  # group_size:", 100)}# Group size range (1 to 10)");
 
@@ -442,9 +442,9 @@ namespace LoTRStuff.YAML
                         {
                             // Drops with no amount range are written as 1.0 to 1.0, so after a
                             // reload they carry an explicit amount.
-                            string amtMin = kv.Value.Amount?.Min.ToString("F1", CultureInfo.InvariantCulture) ?? "1.0";
-                            string amtMax = kv.Value.Amount?.Max.ToString("F1", CultureInfo.InvariantCulture) ?? "1.0";
-                            string dropChance = kv.Value.DropChance?.ToString("F1", CultureInfo.InvariantCulture);
+                            string amtMin = kv.Value.Amount?.Min.ToString(CultureInfo.InvariantCulture) ?? "1.0";
+                            string amtMax = kv.Value.Amount?.Max.ToString(CultureInfo.InvariantCulture) ?? "1.0";
+                            string dropChance = kv.Value.DropChance?.ToString(CultureInfo.InvariantCulture);
 
                             sb.AppendLine($"{PadToColumn($"    {kv.Key}:", 100)}# Default: {kv.Key} | Drop item configuration");
                             sb.AppendLine($"{PadToColumn($"      amount:", 100)}# Default: min-max range | Amount range for this drop");
@@ -494,14 +494,14 @@ namespace LoTRStuff.YAML
         private static string FN(float? value) => value?.ToString(CultureInfo.InvariantCulture) ?? "0";
 
         /// <summary>
-        /// Runs on every player when the synced YAML changes. It replaces the local settings with
+        /// Runs on clients when the synced YAML changes. It replaces the local settings with
         /// the received ones, rewrites the local file in the grouped, commented layout, and then
-        /// fires OnConfigReloaded. An empty value is ignored, and the current settings stay in
-        /// place.
+        /// fires OnConfigReloaded. An empty value, or one the server published itself, is ignored,
+        /// and the current settings stay in place.
         /// </summary>
         private static void OnYamlDataChanged()
         {
-            if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value)) return;
+            if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value) || ZNet.instance?.IsServer() == true) return;
             try
             {
                 // This flag is set before the dictionary is replaced and the file rewritten, and

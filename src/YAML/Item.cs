@@ -1101,69 +1101,69 @@ namespace LoTRStuff.YAML
                         sb.AppendLine("  # ===== DAMAGE TYPES =====");
                         if (config.DamageTrue.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_true: {config.DamageTrue.Value}", 100)}# Default: {config.DamageTrue.Value} | True damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_true: {F(config.DamageTrue.Value)}", 100)}# Default: {F(config.DamageTrue.Value)} | True damage (0.0-500.0)");
                             if (config.DamageTruePerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_true_per_level: {config.DamageTruePerLevel.Value}", 100)}# Default: {config.DamageTruePerLevel.Value} | True damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_true_per_level: {F(config.DamageTruePerLevel.Value)}", 100)}# Default: {F(config.DamageTruePerLevel.Value)} | True damage per level (0.0-250.0)");
                         }
                         if (config.DamageSlash.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_slash: {config.DamageSlash.Value}", 100)}# Default: {config.DamageSlash.Value} | Slash damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_slash: {F(config.DamageSlash.Value)}", 100)}# Default: {F(config.DamageSlash.Value)} | Slash damage (0.0-500.0)");
                             if (config.DamageSlashPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_slash_per_level: {config.DamageSlashPerLevel.Value}", 100)}# Default: {config.DamageSlashPerLevel.Value} | Slash damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_slash_per_level: {F(config.DamageSlashPerLevel.Value)}", 100)}# Default: {F(config.DamageSlashPerLevel.Value)} | Slash damage per level (0.0-250.0)");
                         }
                         if (config.DamagePierce.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_pierce: {config.DamagePierce.Value}", 100)}# Default: {config.DamagePierce.Value} | Pierce damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_pierce: {F(config.DamagePierce.Value)}", 100)}# Default: {F(config.DamagePierce.Value)} | Pierce damage (0.0-500.0)");
                             if (config.DamagePiercePerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_pierce_per_level: {config.DamagePiercePerLevel.Value}", 100)}# Default: {config.DamagePiercePerLevel.Value} | Pierce damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_pierce_per_level: {F(config.DamagePiercePerLevel.Value)}", 100)}# Default: {F(config.DamagePiercePerLevel.Value)} | Pierce damage per level (0.0-250.0)");
                         }
                         if (config.DamageBlunt.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_blunt: {config.DamageBlunt.Value}", 100)}# Default: {config.DamageBlunt.Value} | Blunt damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_blunt: {F(config.DamageBlunt.Value)}", 100)}# Default: {F(config.DamageBlunt.Value)} | Blunt damage (0.0-500.0)");
                             if (config.DamageBluntPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_blunt_per_level: {config.DamageBluntPerLevel.Value}", 100)}# Default: {config.DamageBluntPerLevel.Value} | Blunt damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_blunt_per_level: {F(config.DamageBluntPerLevel.Value)}", 100)}# Default: {F(config.DamageBluntPerLevel.Value)} | Blunt damage per level (0.0-250.0)");
                         }
                         if (config.DamageChop.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_chop: {config.DamageChop.Value}", 100)}# Default: {config.DamageChop.Value} | Chop damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_chop: {F(config.DamageChop.Value)}", 100)}# Default: {F(config.DamageChop.Value)} | Chop damage (0.0-500.0)");
                             if (config.DamageChopPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_chop_per_level: {config.DamageChopPerLevel.Value}", 100)}# Default: {config.DamageChopPerLevel.Value} | Chop damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_chop_per_level: {F(config.DamageChopPerLevel.Value)}", 100)}# Default: {F(config.DamageChopPerLevel.Value)} | Chop damage per level (0.0-250.0)");
                         }
                         if (config.DamagePickaxe.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_pickaxe: {config.DamagePickaxe.Value}", 100)}# Default: {config.DamagePickaxe.Value} | Pickaxe damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_pickaxe: {F(config.DamagePickaxe.Value)}", 100)}# Default: {F(config.DamagePickaxe.Value)} | Pickaxe damage (0.0-500.0)");
                             if (config.DamagePickaxePerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_pickaxe_per_level: {config.DamagePickaxePerLevel.Value}", 100)}# Default: {config.DamagePickaxePerLevel.Value} | Pickaxe damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_pickaxe_per_level: {F(config.DamagePickaxePerLevel.Value)}", 100)}# Default: {F(config.DamagePickaxePerLevel.Value)} | Pickaxe damage per level (0.0-250.0)");
                         }
                         if (config.DamageFire.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_fire: {config.DamageFire.Value}", 100)}# Default: {config.DamageFire.Value} | Fire damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_fire: {F(config.DamageFire.Value)}", 100)}# Default: {F(config.DamageFire.Value)} | Fire damage (0.0-500.0)");
                             if (config.DamageFirePerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_fire_per_level: {config.DamageFirePerLevel.Value}", 100)}# Default: {config.DamageFirePerLevel.Value} | Fire damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_fire_per_level: {F(config.DamageFirePerLevel.Value)}", 100)}# Default: {F(config.DamageFirePerLevel.Value)} | Fire damage per level (0.0-250.0)");
                         }
                         if (config.DamagePoison.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_poison: {config.DamagePoison.Value}", 100)}# Default: {config.DamagePoison.Value} | Poison damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_poison: {F(config.DamagePoison.Value)}", 100)}# Default: {F(config.DamagePoison.Value)} | Poison damage (0.0-500.0)");
                             if (config.DamagePoisonPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_poison_per_level: {config.DamagePoisonPerLevel.Value}", 100)}# Default: {config.DamagePoisonPerLevel.Value} | Poison damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_poison_per_level: {F(config.DamagePoisonPerLevel.Value)}", 100)}# Default: {F(config.DamagePoisonPerLevel.Value)} | Poison damage per level (0.0-250.0)");
                         }
                         if (config.DamageFrost.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_frost: {config.DamageFrost.Value}", 100)}# Default: {config.DamageFrost.Value} | Frost damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_frost: {F(config.DamageFrost.Value)}", 100)}# Default: {F(config.DamageFrost.Value)} | Frost damage (0.0-500.0)");
                             if (config.DamageFrostPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_frost_per_level: {config.DamageFrostPerLevel.Value}", 100)}# Default: {config.DamageFrostPerLevel.Value} | Frost damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_frost_per_level: {F(config.DamageFrostPerLevel.Value)}", 100)}# Default: {F(config.DamageFrostPerLevel.Value)} | Frost damage per level (0.0-250.0)");
                         }
                         if (config.DamageLightning.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_lightning: {config.DamageLightning.Value}", 100)}# Default: {config.DamageLightning.Value} | Lightning damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_lightning: {F(config.DamageLightning.Value)}", 100)}# Default: {F(config.DamageLightning.Value)} | Lightning damage (0.0-500.0)");
                             if (config.DamageLightningPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_lightning_per_level: {config.DamageLightningPerLevel.Value}", 100)}# Default: {config.DamageLightningPerLevel.Value} | Lightning damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_lightning_per_level: {F(config.DamageLightningPerLevel.Value)}", 100)}# Default: {F(config.DamageLightningPerLevel.Value)} | Lightning damage per level (0.0-250.0)");
                         }
                         if (config.DamageSpirit.HasValue)
                         {
-                            sb.AppendLine($"{PadToColumn($"  damage_spirit: {config.DamageSpirit.Value}", 100)}# Default: {config.DamageSpirit.Value} | Spirit damage (0.0-500.0)");
+                            sb.AppendLine($"{PadToColumn($"  damage_spirit: {F(config.DamageSpirit.Value)}", 100)}# Default: {F(config.DamageSpirit.Value)} | Spirit damage (0.0-500.0)");
                             if (config.DamageSpiritPerLevel.HasValue)
-                                sb.AppendLine($"{PadToColumn($"  damage_spirit_per_level: {config.DamageSpiritPerLevel.Value}", 100)}# Default: {config.DamageSpiritPerLevel.Value} | Spirit damage per level (0.0-250.0)");
+                                sb.AppendLine($"{PadToColumn($"  damage_spirit_per_level: {F(config.DamageSpiritPerLevel.Value)}", 100)}# Default: {F(config.DamageSpiritPerLevel.Value)} | Spirit damage per level (0.0-250.0)");
                         }
                         sb.AppendLine();
                     }
@@ -1200,7 +1200,7 @@ namespace LoTRStuff.YAML
                             sb.AppendLine($"{PadToColumn("  required_upgrade_items: {}", 100)}# Items for upgrades if different from base craft (none configured)");
                         }
                         sb.AppendLine($"{PadToColumn($"  require_one_ingredient: {config.RequireOneIngredient?.ToString().ToLower()}", 100)}# Default: {config.RequireOneIngredient?.ToString().ToLower()} | Options: true, false | Only one ingredient type needed");
-                        sb.AppendLine($"{PadToColumn($"  quality_multiplier: {config.QualityMultiplier}", 100)}# Default: {config.QualityMultiplier} | Multiplies craft amount by resource quality (0.0-10.0)");
+                        sb.AppendLine($"{PadToColumn($"  quality_multiplier: {F(config.QualityMultiplier)}", 100)}# Default: {F(config.QualityMultiplier)} | Multiplies craft amount by resource quality (0.0-10.0)");
                     }
                     else
                     {
@@ -1212,7 +1212,7 @@ namespace LoTRStuff.YAML
                         sb.AppendLine($"{PadToColumn("  required_items: {}", 100)}# Items required to craft this item (none configured)");
                         sb.AppendLine($"{PadToColumn("  required_upgrade_items: {}", 100)}# Items for upgrades if different from base craft (none configured)");
                         sb.AppendLine($"{PadToColumn($"  require_one_ingredient: {config.RequireOneIngredient?.ToString().ToLower()}", 100)}# Default: {config.RequireOneIngredient?.ToString().ToLower()} | Options: true, false | Only one ingredient type needed");
-                        sb.AppendLine($"{PadToColumn($"  quality_multiplier: {config.QualityMultiplier}", 100)}# Default: {config.QualityMultiplier} | Multiplies craft amount by resource quality (0.0-10.0)");
+                        sb.AppendLine($"{PadToColumn($"  quality_multiplier: {F(config.QualityMultiplier)}", 100)}# Default: {F(config.QualityMultiplier)} | Multiplies craft amount by resource quality (0.0-10.0)");
                     }
                     sb.AppendLine();
                     
@@ -1223,7 +1223,7 @@ namespace LoTRStuff.YAML
                     {
                         sb.AppendLine($"{PadToColumn("  drops:", 100)}# Creatures that drop this item ({config.Drops.Count} configured)");
                         foreach (var drop in config.Drops)
-                            sb.AppendLine($"{PadToColumn($"    {drop.Key}: {drop.Value}", 100)}# Default: {drop.Value} | Drop chance (0.0-1.0, where 1.0 = 100%)");
+                            sb.AppendLine($"{PadToColumn($"    {drop.Key}: {F(drop.Value)}", 100)}# Default: {F(drop.Value)} | Drop chance (0.0-1.0, where 1.0 = 100%)");
                     }
                     else
                     {
@@ -1276,15 +1276,15 @@ namespace LoTRStuff.YAML
 
 
         /// <summary>
-        /// Applies settings received from the server. Entries are merged, saved to the local file,
-        /// applied to items, and listeners are notified. Errors are logged instead of being thrown
-        /// into the sync callback.
+        /// Applies settings received from the server; the server ignores its own. Entries are
+        /// merged, saved to the local file, applied to items, and listeners are notified. Errors
+        /// are logged instead of being thrown into the sync callback.
         /// </summary>
         private void OnYamlDataChanged()
         {
             // The synced value starts as an empty string, so clients keep their local file
             // settings until the server sends real content.
-            if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value)) return;
+            if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value) || ZNet.instance?.IsServer() == true) return;
 
             try
             {

@@ -691,7 +691,7 @@ public static class Piece
     {
         // An empty synced value is ignored, so a client keeps its own configs until the server has
         // sent real content.
-        if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value)) return;
+        if (_syncedYamlData == null || string.IsNullOrEmpty(_syncedYamlData.Value) || ZNet.instance?.IsServer() == true) return;
 
         try
         {
