@@ -65,7 +65,7 @@ public class EngineHookTests
         };
         foreach (System.Func<Object> instantiate in overloads)
         {
-            cloth.shader = mapped.shader = bundleCopy;
+            cloth.shader = bundleCopy;
             mapped.shader = customSkin;
             Material[] materials = ((GameObject)instantiate()).GetComponent<MeshRenderer>().sharedMaterials;
             Assert.Same(gameSkin, materials[0]);
